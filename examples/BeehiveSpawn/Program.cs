@@ -24,7 +24,8 @@ public static class GameHost
     /// <summary>Loads the plugin as BepInEx does: a component added to a game object, which runs its Awake.</summary>
     public static Plugin LoadPlugin() => new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 
-    /// <summary>The round's managers and dry ground (top at y = 0) around a pond 10 m wide and 3 m deep at the origin.</summary>
+    /// <summary>The round's managers and dry ground (top at y = 0) around a pond 10 m wide and 3 m deep at the origin.
+    /// The stand-in NavMesh is the top faces of these colliders as they stand, so there is nothing to bake.</summary>
     public static GameObject BuildLevel()
     {
         var level = new GameObject("Level");
