@@ -371,7 +371,7 @@ namespace DryBeehives
 
             // Track the best candidate
             bool foundDryPoint = false;
-            float bestDistanceSq = float.MaxValue;
+            float bestDistance = float.MaxValue;
             Vector3 bestPoint = origin;
             float currentMaxSearchRadius = searchRadius;
 
@@ -403,10 +403,10 @@ namespace DryBeehives
                         TrySampleDryPointAt(new Vector3(x, waterSurfaceY, z), 6.5f, dryMask, waterVolumes, shoreBuffer, raycastTerrain, sampleNavMesh, out validPt) ||
                         TrySampleDryPointAt(new Vector3(x, origin.y, z), 6.5f, dryMask, waterVolumes, shoreBuffer, raycastTerrain, sampleNavMesh, out validPt))
                     {
-                        float distSq = Vector3.Distance(origin, validPt);
-                        if (distSq < bestDistanceSq)
+                        float distance = Vector3.Distance(origin, validPt);
+                        if (distance < bestDistance)
                         {
-                            bestDistanceSq = distSq;
+                            bestDistance = distance;
                             bestPoint = validPt;
                             
                             if (!foundDryPoint)
@@ -428,7 +428,7 @@ namespace DryBeehives
             // Fallback to outside AI dry nodes or outside AI nodes
             if (fallbackNodes != null && fallbackNodes.Count > 0)
             {
-                float fallbackDistSq = float.MaxValue;
+                float fallbackDistance = float.MaxValue;
                 Vector3 fallbackBest = origin;
                 bool foundFallback = false;
 
@@ -437,10 +437,10 @@ namespace DryBeehives
                     Vector3 nodePos = fallbackNodes[i];
                     if (TrySampleDryPointAt(nodePos, 8.0f, dryMask, waterVolumes, shoreBuffer, raycastTerrain, sampleNavMesh, out Vector3 validPt))
                     {
-                        float distSq = Vector3.Distance(origin, validPt);
-                        if (distSq < fallbackDistSq)
+                        float distance = Vector3.Distance(origin, validPt);
+                        if (distance < fallbackDistance)
                         {
-                            fallbackDistSq = distSq;
+                            fallbackDistance = distance;
                             fallbackBest = validPt;
                             foundFallback = true;
                         }
