@@ -30,7 +30,7 @@ namespace DryBeehives
     public static class WaterHelper
     {
         public const int DefaultWaterNavMeshAreaIndex = 12;
-        public const int DefaultWaterNavMeshAreaMask = 1 << 12;
+        public const int DefaultWaterNavMeshAreaMask = 1 << DefaultWaterNavMeshAreaIndex;
 
         /// <summary>
         /// Safely attempts to parse Unity's NavMesh area name "Water" without causing static methods to be inlined/preloaded.
