@@ -8,7 +8,7 @@ using Xunit;
 
 // Harmony patches and the scene are process-wide: the plugin is loaded once, as BepInEx loads it, the tests of
 // this one class run one at a time, and each test's level is switched off when it ends.
-public class JobTests : IDisposable
+public class DryBeehivesTests : IDisposable
 {
     private static readonly string SettingsFile = Path.Combine("BepInEx", "config", "lethalcompany.drybeehives.cfg");
     private static readonly Plugin Plugin = Load();
